@@ -1,0 +1,11 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace ezFinder.ViewModels.Informations
+{
+    /// <summary>
+    /// Holds no state yet; it only provides change notification.
+    /// </summary>
+    public class UpdateDetailViewModel : ObservableObject
+    {
+    }
+}
