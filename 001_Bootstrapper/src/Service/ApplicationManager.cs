@@ -107,7 +107,7 @@ namespace Bootstrapper.Service
             {
                 _localizationResource = new ResourceDictionary
                 {
-                    Source = new Uri($"/{EnvConfig.ProgramName};component/Resources/Localization/{EnvConfig.ProgramName}/Localization{GetDynamicResourceKeyByCurrentUICulture()}.xaml", UriKind.Relative)
+                    Source = new Uri($"/{Assembly.GetExecutingAssembly().GetName().Name};component/Resources/Localization/{EnvConfig.ProgramName}/Localization{GetDynamicResourceKeyByCurrentUICulture()}.xaml", UriKind.Relative)
                 };
             }
 

@@ -193,7 +193,7 @@ namespace Bootstrapper.ViewModel
                 BundleManager.Instance.Engine.Log(WixToolset.BootstrapperApplicationApi.LogLevel.Standard, nameof(AfterApply));
                 ErrorType = BundleManager.Instance.ErrorType;
 
-                _mutex_Program.Dispose();
+                _mutex_Program?.Dispose();
 
                 OnPropertyChanged(nameof(BaStatus));
                 CompletedCommand?.Execute(null);

@@ -1,0 +1,8 @@
+namespace Bootstrapper.Enums;
+
+public enum BaErrorTypeEnum
+{
+    None,
+    InstalledUpperVersion,
+    NotConnectedInternet,
+}

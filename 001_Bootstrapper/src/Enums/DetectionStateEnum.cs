@@ -1,0 +1,7 @@
+namespace Bootstrapper.Enums;
+
+public enum DetectionStateEnum
+{
+    Absent,
+    Present,
+}
