@@ -1,14 +1,11 @@
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using Microsoft.Win32.SafeHandles;
 using Fenravik.Core;
 using Fenravik.Core.Enums;
 using Fenravik.Core.Services;
 using Fenravik.Core.Utils;
-using Fenravik.Core.Wpf.Common;
 using Fenravik.Core.Wpf.Enums;
-using Fenravik.Core.Wpf.Interface;
 using Fenravik.Core.Wpf.Services;
-using ezFinder.Enums;
 using ezFinder.Models;
 using ezFinder.Native;
 using ezFinder.Services;
@@ -147,9 +144,9 @@ namespace ezFinder
             {
                 mainVM.LoadDataBase();
             }
-            // Looking up the resource creates the tray icon so it appears in the notification
-            // area; the returned object is not kept.
-            TryFindResource("AppTaskbarIcon");
+            // An icon kept in resources is never loaded, so it is created here to appear in the
+            // notification area.
+            ((TaskbarIcon)FindResource("AppTaskbarIcon")).ForceCreate(false);
             mainWindow = new MainWindow { DataContext = mainVM };
             MainWindowInstance = mainWindow;
             MainWindow = mainWindow;

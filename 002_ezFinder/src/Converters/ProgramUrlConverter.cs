@@ -1,4 +1,3 @@
-using Mobsoft.Core.Wpf.Utils;
 using System;
 using System.Globalization;
 using System.IO;

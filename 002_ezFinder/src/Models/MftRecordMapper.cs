@@ -55,26 +55,26 @@ namespace ezFinder.Models
             long rawParentRef = reader.GetInt64(reader.GetOrdinal(Col.ParentRef));
 
             return new MftRecord(
-                id: reader.GetInt64(reader.GetOrdinal(Col.Id)),
-                volumeGuid: reader[Col.VolumeGuid] as string ?? string.Empty,
-                reference: (ulong)rawReference,
-                parentReference: (ulong)rawParentRef,
-                fileName: reader[Col.FileName] as string ?? string.Empty,
-                fileNameLc: reader[Col.FileNameLc] as string ?? string.Empty,
-                fileNameLen: SafeGetInt(reader, Col.FileNameLen),
-                initials: reader[Col.Initials] as string ?? string.Empty,
-                initialsLc: reader[Col.InitialsLc] as string ?? string.Empty,
-                ext: reader[Col.Ext] as string ?? string.Empty,
-                extLc: reader[Col.ExtLc] as string ?? string.Empty,
-                isDir: SafeGetBool(reader, Col.IsDir),
-                isDeleted: SafeGetBool(reader, Col.IsDeleted),
-                isHidden: SafeGetInt(reader, Col.IsHidden),
-                reason: SafeGetInt(reader, Col.Reason),
-                size: SafeGetInt64(reader, Col.Size),
-                mTime: SafeGetInt64(reader, Col.MTime),
-                driveLetter: reader[Col.DriveLetter] as string ?? string.Empty,
-                pathCacheId: SafeGetInt64(reader, Col.PathCacheId),
-                fullPath: reader[Col.FullPath] as string ?? string.Empty
+                Id: reader.GetInt64(reader.GetOrdinal(Col.Id)),
+                VolumeGuid: reader[Col.VolumeGuid] as string ?? string.Empty,
+                Reference: (ulong)rawReference,
+                ParentRef: (ulong)rawParentRef,
+                FileName: reader[Col.FileName] as string ?? string.Empty,
+                FileNameLc: reader[Col.FileNameLc] as string ?? string.Empty,
+                FileNameLen: SafeGetInt(reader, Col.FileNameLen),
+                Initials: reader[Col.Initials] as string ?? string.Empty,
+                InitialsLc: reader[Col.InitialsLc] as string ?? string.Empty,
+                Ext: reader[Col.Ext] as string ?? string.Empty,
+                ExtLc: reader[Col.ExtLc] as string ?? string.Empty,
+                IsDir: SafeGetBool(reader, Col.IsDir),
+                IsDeleted: SafeGetBool(reader, Col.IsDeleted),
+                IsHidden: SafeGetInt(reader, Col.IsHidden),
+                Reason: SafeGetInt(reader, Col.Reason),
+                Size: SafeGetInt64(reader, Col.Size),
+                MTime: SafeGetInt64(reader, Col.MTime),
+                DriveLetter: reader[Col.DriveLetter] as string ?? string.Empty,
+                PathCacheId: SafeGetInt64(reader, Col.PathCacheId),
+                FullPath: reader[Col.FullPath] as string ?? string.Empty
             );
         }
 

@@ -154,6 +154,19 @@
           await _semaphore.WaitAsync();
           try
           {
+              // The shell's icon for the file, scaled to the bucket; Format32bppArgb lies in memory
+              // as Bgra32 with a stride of width * 4.
+              using var icon = Drawing.Icon.ExtractAssociatedIcon(path);
+              if (icon != null)
+              {
+                  using var source = icon.ToBitmap();
+                  using var bitmap = new Drawing.Bitmap(source, bucket, bucket);
+                  var data = bitmap.LockBits(new Drawing.Rectangle(0, 0, bucket, bucket), Drawing.Imaging.ImageLockMode.ReadOnly, Drawing.Imaging.PixelFormat.Format32bppArgb);
+                  Marshal.Copy(data.Scan0, buffer, 0, byteSize);
+                  bitmap.UnlockBits(data);
+                  width = height = bucket;
+                  ok = true;
+              }
           }
           finally { _semaphore.Release(); }
 
@@ -178,8 +191,6 @@
               // Freezing makes the bitmap usable from threads other than the one that created it,
               // which the shared cache relies on.
               bitmapSource.Freeze();
-
-              ArrayPool<byte>.Shared.Return(buffer);
 
               _iconCache[key] = bitmapSource;
               return bitmapSource;

@@ -1,5 +1,5 @@
   using ezFinder.Views;
-  using Hardcodet.Wpf.TaskbarNotification;
+  using H.NotifyIcon;
   using Fenravik.Core.Enums;
   using Fenravik.Core.Models.Request.MetaData;
   using Fenravik.Core.Services;

@@ -72,7 +72,7 @@ namespace ezFinder.ViewModels
                 // The program path is set before loading the icon, so it is kept even when no icon
                 // is found.
                 CommandSearchUrl = dlg.FileName;
-                ImageSource iconImage = await FileManager.LoadIconAsync(dlg.FileName);
+                ImageSource iconImage = await FileManager.LoadIconAsync(dlg.FileName, 32);
 
                 // Without an icon, CommandUrl keeps its previous value.
                 if (iconImage == null)

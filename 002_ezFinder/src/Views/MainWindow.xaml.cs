@@ -15,6 +15,7 @@ using ezFinder.Views;
 using ezFinder.Views.Settings;
 using ezFinder.Native;
 using ezFinder.Services;
+using static ezFinder.Utils.VisualTreeHelpers;
 using Fenravik.Core.Enums;
 using Fenravik.Core.Models;
 using Fenravik.Core.Services;

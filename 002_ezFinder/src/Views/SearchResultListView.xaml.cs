@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 
+using ezFinder.Utils;
 using ezFinder.ViewModels;
 using Fenravik.Core.Enums;
 using Fenravik.Core.Models;
@@ -89,6 +90,7 @@ namespace ezFinder.Views
                     newlyVisible.Add(item);
                 }
             }
+            await FileManager.LoadIconsBatchAsync(newlyVisible);
         }
 
         /// <summary>

@@ -86,14 +86,14 @@ public partial class SplashWindow : Window
         // 라벨 갱신 (원본 phase 기준)
         _vm.StatusMessage = phase switch
         {
-            0 => drive + " " + Mobsoft.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Indexing_Scan"),
-            1 => Mobsoft.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Getting_Path"),
-            2 => Mobsoft.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Writing_Path"),
-            3 => Mobsoft.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Success_Path"),
-            4 => Mobsoft.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Post_Build"),
-            10 => Mobsoft.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Indexing_Complte"),
-            100 => Mobsoft.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Indexing_Fail"),
-            _ => Mobsoft.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Prepare"),
+            0 => drive + " " + Fenravik.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Indexing_Scan"),
+            1 => Fenravik.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Getting_Path"),
+            2 => Fenravik.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Writing_Path"),
+            3 => Fenravik.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Success_Path"),
+            4 => Fenravik.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Post_Build"),
+            10 => Fenravik.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Indexing_Complte"),
+            100 => Fenravik.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Indexing_Fail"),
+            _ => Fenravik.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Prepare"),
         };
     }
 

@@ -3,6 +3,7 @@ using ezFinder.Services;
 using ezFinder.Utils;
 using Fenravik.Core.Wpf.Services;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
 
 namespace ezFinder.ViewModels.Settings

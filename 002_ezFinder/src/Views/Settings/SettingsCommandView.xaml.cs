@@ -1,7 +1,8 @@
 using ezFinder.Controls;
 using ezFinder.Models;
 using ezFinder.ViewModels.Settings;
-using Mobsoft.Core.Wpf.Services;
+using Fenravik.Core.Wpf.Services;
+using static ezFinder.Utils.VisualTreeHelpers;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;

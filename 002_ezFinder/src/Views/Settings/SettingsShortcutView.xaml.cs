@@ -10,6 +10,7 @@ using ezFinder.Controls;
 using ezFinder.Models;
 using ezFinder.ViewModels.Settings;
 using Fenravik.Core.Wpf.Services;
+using static ezFinder.Utils.VisualTreeHelpers;
 
 namespace ezFinder.Views.Settings
 {
@@ -80,6 +81,8 @@ namespace ezFinder.Views.Settings
                     };
                     customMessageBox.ShowDialog();
                     var result = customMessageBox.Result;
+                    if (result == true)
+                        vm.DeleteShortcut(item);
                 }
             }
         }
