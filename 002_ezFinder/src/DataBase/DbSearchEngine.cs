@@ -607,12 +607,13 @@ public sealed class DbSearchEngine : IDisposable
 	}
 
 	/// <summary>
-	/// The result is an int widened to long, so the hash never goes beyond the int range.
+	/// Hashes the folder path after the "path:" prefix with PathHash, the same stable hash the
+	/// service stores in path_hash.
 	/// </summary>
 	static long CalcPathHash(string path)
 	{
 		// 간단한 해시: 파일 경로 문자열 → long
-		return path.GetHashCode();
+		return Shared.IPC.PathHash.Of(path.Substring("path:".Length));
 	}
 
 	/// <summary>
