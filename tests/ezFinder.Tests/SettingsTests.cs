@@ -26,6 +26,19 @@ public class SettingsTests
         return SettingManager.Instance;
     }
 
+    /// <summary>
+    /// A fresh start with one program command whose icon file exists, as CommandDialog adds it.
+    /// </summary>
+    private static (CommandItem Command, string Icon) AddProgramCommand(string name)
+    {
+        var manager = Restart();
+        var icon = Path.Combine(LocalPaths.AppDataFolderPath, name + "_icon.png");
+        File.WriteAllText(icon, "png");
+        var command = new CommandItem { CommandName = name, CommandKey = name[..1], Url = icon, SearchUrl = name + ".exe", IsUrl = false };
+        manager.AddCommand(command);
+        return (command, icon);
+    }
+
     private static SettingModel Saved() => JsonSerializer.Deserialize<SettingModel>(File.ReadAllText(LocalPaths.SettingPath))!;
 
     [Fact]
@@ -86,11 +99,7 @@ public class SettingsTests
     [Fact]
     public void CommandDelete_RemovesIconOnApplyOnly()
     {
-        var manager = Restart();
-        var icon = Path.Combine(LocalPaths.AppDataFolderPath, "tool_icon.png");
-        File.WriteAllText(icon, "png");
-        var tool = new CommandItem { CommandName = "Tool", CommandKey = "T", Url = icon, SearchUrl = "tool.exe", IsUrl = false };
-        manager.AddCommand(tool);
+        var (tool, icon) = AddProgramCommand("Tool");
         var vm = new SettingsCommandViewModel();
 
         vm.DeleteCommand(tool);
@@ -106,11 +115,7 @@ public class SettingsTests
     [Fact]
     public void CommandReset_BringsDeletedCommandBackAndKeepsItsIcon()
     {
-        var manager = Restart();
-        var icon = Path.Combine(LocalPaths.AppDataFolderPath, "kept_icon.png");
-        File.WriteAllText(icon, "png");
-        var tool = new CommandItem { CommandName = "Kept", CommandKey = "K", Url = icon, IsUrl = false };
-        manager.AddCommand(tool);
+        var (tool, icon) = AddProgramCommand("Kept");
         var vm = new SettingsCommandViewModel();
 
         vm.DeleteCommand(tool);
