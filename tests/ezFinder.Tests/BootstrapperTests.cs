@@ -3,6 +3,7 @@ using Bootstrapper.Enums;
 using Bootstrapper.Model;
 using Bootstrapper.Service;
 using Bootstrapper.Util;
+using Fenravik.Core.Services;
 using WixToolset.BootstrapperApplicationApi;
 
 namespace ezFinder.Tests;
@@ -138,6 +139,21 @@ public class BootstrapperTests
     public void LangSwitch_GivesLanguageCode(string commandLine, string? expected)
     {
         Assert.Equal(expected, Detect(commandLine).LanguageCode);
+    }
+
+    [Fact]
+    public void InstallerMutex_StaysHeldWhenItsHelperIsDropped()
+    {
+        var name = $"{MutexHelper.Installer}.{Guid.NewGuid():N}";
+        // Dropped as ApplicationManager drops it. A live owning thread would also keep the mutex here, so that thread ends.
+        var first = new Thread(() => Assert.True(new MutexHelper(name).IsOwner));
+        first.Start();
+        first.Join();
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+
+        using var second = new MutexHelper(name);
+        Assert.False(second.IsOwner);
     }
 
     private sealed class Reporter(List<ProgressReportModel> reports) : IProgress<ProgressReportModel>

@@ -1,5 +1,6 @@
 using Bootstrapper.Service;
 using Bootstrapper.Util;
+using System.Runtime.ExceptionServices;
 using System.Windows.Threading;
 using WixToolset.BootstrapperApplicationApi;
 
@@ -17,22 +18,39 @@ internal class BootstrapperApp : BootstrapperApplication
     {
         BundleManager.InitInstance(this, engine, command);
 
+        Exception? failure = null;
         var uiThread = new Thread(() =>
         {
-            var dispatcher = Dispatcher.CurrentDispatcher;
-
-            // TryShow, or a run without UI that ends during detect, may shut the dispatcher down before its loop.
-            ApplicationManager.Instance.TryShow();
-            if (!dispatcher.HasShutdownStarted)
-                engine.Detect();
-            if (!dispatcher.HasShutdownStarted)
-                ApplicationManager.Instance.RunMessageLoop();
-
-            ExitCode = ErrorHelper.HResultToWin32(BundleManager.Instance.PhaseResult);
-            engine.Quit(ExitCode);
+            try
+            {
+                RunUi(engine);
+            }
+            catch (Exception ex)
+            {
+                failure = ex;
+            }
         });
         uiThread.SetApartmentState(ApartmentState.STA);
         uiThread.Start();
         uiThread.Join();
+
+        // A failure on the UI thread goes to Run's caller, which turns it into the exit code.
+        if (failure != null)
+            ExceptionDispatchInfo.Capture(failure).Throw();
+    }
+
+    private void RunUi(IEngine engine)
+    {
+        var dispatcher = Dispatcher.CurrentDispatcher;
+
+        // TryShow, or a run without UI that ends during detect, may shut the dispatcher down before its loop.
+        ApplicationManager.Instance.TryShow();
+        if (!dispatcher.HasShutdownStarted)
+            engine.Detect();
+        if (!dispatcher.HasShutdownStarted)
+            ApplicationManager.Instance.RunMessageLoop();
+
+        ExitCode = ErrorHelper.HResultToWin32(BundleManager.Instance.PhaseResult);
+        engine.Quit(ExitCode);
     }
 }

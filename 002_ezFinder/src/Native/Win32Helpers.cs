@@ -72,7 +72,7 @@ namespace ezFinder.Native
                 {
                     try
                     {
-                        using var server = new NamedPipeServerStream(App.NAMEDPIPE_NAME, PipeDirection.In);
+                        using var server = new NamedPipeServerStream(App.NAMEDPIPE_NAME, PipeDirection.InOut);
                         await server.WaitForConnectionAsync();
                         using var reader = new StreamReader(server);
                         if (await reader.ReadToEndAsync() == "ShowMain")
