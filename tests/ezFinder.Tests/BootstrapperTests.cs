@@ -36,6 +36,7 @@ public class BootstrapperTests
     {
         typeof(BundleManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, null);
         var manager = ApplicationManager.Instance;
+        SetUiShown(false);
         foreach (var field in new[] { "_progressStages", "_cacheProgress", "_executeProgress" })
             typeof(ApplicationManager).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(manager, 0);
         typeof(ApplicationManager).GetProperty(nameof(manager.ProgressReporter))!.SetValue(manager, new Reporter(_reports));
@@ -46,6 +47,9 @@ public class BootstrapperTests
         engine.Detect();
         return BundleManager.Instance;
     }
+
+    private static void SetUiShown(bool shown) =>
+        typeof(ApplicationManager).GetProperty(nameof(ApplicationManager.IsUiShown))!.SetValue(ApplicationManager.Instance, shown);
 
     private void RegisterOtherBundle(string version) =>
         File.WriteAllText(Path.Combine(_dir, "registration.txt"), $"{OtherBundleId} {UpgradeCode} {version} False\n");
@@ -120,14 +124,28 @@ public class BootstrapperTests
         Assert.False(File.Exists(Path.Combine(_dir, "registration.txt")));
     }
 
-    [Fact]
-    public void CancelDuringApply_GivesCancelledAndInstallsNothing()
+    /// <summary>
+    /// A cancel asked for while the engine plans or applies; with the window shown, the window hears of the end
+    /// once, through PlanPhaseFailed or ApplyPhaseComplete.
+    /// </summary>
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void Cancel_GivesCancelledEndsTheRunAndInstallsNothing(bool duringPlan)
     {
         var bundle = Detect();
-        _app.ApplyBegin += (sender, e) => bundle.CancelRequested = true;
+        SetUiShown(true);
+        int ends = 0;
+        bundle.PlanPhaseFailed += (sender, e) => ends++;
+        bundle.ApplyPhaseComplete += (sender, e) => ends++;
+        if (duringPlan)
+            _app.PlanBegin += (sender, e) => bundle.CancelRequested = true;
+        else
+            _app.ApplyBegin += (sender, e) => bundle.CancelRequested = true;
 
         bundle.PlanAndApply(LaunchAction.Install);
 
+        Assert.Equal(1, ends);
         Assert.Equal(BaStateEnum.Cancelled, bundle.BaStatus);
         Assert.Equal(1223, ErrorHelper.HResultToWin32(bundle.PhaseResult)); // ERROR_CANCELLED, the exit code
         Assert.Equal(BundleStateEnum.NotInstalled, Detect().RelatedBundleStatus);

@@ -847,18 +847,19 @@ internal class BundleManager
                 if (string.IsNullOrEmpty(ErrorMessage)) {
                     ErrorMessage = errorMsg;
                 }
-
-                // With UI, a plan failure is routed to the same handler as apply completion so the
-                // UI leaves the planning state. Without UI, the session shuts down.
-                if (ApplicationManager.Instance.IsUiShown) {
-                    PlanPhaseFailed?.Invoke(this, EventArgs.Empty);
-                } else {
-                    ApplicationManager.Instance.ShutDown();
-                }
             } else {
                 // Apply only starts from a successful plan. The main window handle is passed as
                 // the parent for any engine UI.
                 Engine.Apply(ApplicationManager.Instance.MainWindowHandle);
+                return;
+            }
+
+            // With UI, a cancelled or failed plan is routed to the same handler as apply
+            // completion so the UI leaves the planning state. Without UI, the session shuts down.
+            if (ApplicationManager.Instance.IsUiShown) {
+                PlanPhaseFailed?.Invoke(this, EventArgs.Empty);
+            } else {
+                ApplicationManager.Instance.ShutDown();
             }
         } catch (Exception ex) {
             throw new PhaseException(ex);

@@ -11,13 +11,21 @@ namespace Bootstrapper.Util
             // kill that process regardless of its PID
             try
             {
-                // The name is matched without the ".exe" extension. Any exception ends the call
-                // silently.
+                // The name is matched without the ".exe" extension. A process that can't be killed
+                // (access denied, already gone) is skipped, so the others are still killed; no
+                // exception leaves the call.
                 Process[] processesByName = Process.GetProcessesByName(processName);
 
                 foreach (var process in processesByName)
                 {
-                    process.Kill();
+                    try
+                    {
+                        process.Kill();
+                    }
+                    catch (Exception)
+                    {
+                        ;
+                    }
                 }
             }
             catch (Exception)
