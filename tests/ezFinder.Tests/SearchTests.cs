@@ -20,7 +20,7 @@ public sealed class IndexedFolder : IDisposable
     public IndexedFolder()
     {
         Files = Path.Combine(_root, "files");
-        foreach (var name in new[] { "report_2024.pdf", "my_report.txt", "연말정산.xlsx", "연말결산.docx", ".report_hidden.txt", "docs/notes.md" })
+        foreach (var name in new[] { "report_2024.pdf", "my_report.txt", "fy2024.csv", "연말정산.xlsx", "연말결산.docx", ".report_hidden.txt", "docs/notes.md" })
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(Files, name))!);
             File.WriteAllText(Path.Combine(Files, name), name);
@@ -72,12 +72,14 @@ public class SearchTests(IndexedFolder fx) : IClassFixture<IndexedFolder>
     [InlineData("report", SearchMode.Auto, false, "my_report.txt|report_2024.pdf")]
     [InlineData("port", SearchMode.Auto, false, "my_report.txt|report_2024.pdf")]
     [InlineData("hidden", SearchMode.Auto, false, "")]
+    [InlineData("2024", SearchMode.Auto, false, "fy2024.csv|report_2024.pdf")]
     [InlineData("ㅇㅁ", SearchMode.Initials, false, "연말결산.docx|연말정산.xlsx")]
     [InlineData("연말ㅈ", SearchMode.Mixed, false, "연말정산.xlsx")]
+    [InlineData("ㅇㅁ정", SearchMode.Mixed, false, "연말정산.xlsx")]
     [InlineData(".pdf", SearchMode.Extension, true, "report_2024.pdf")]
     [InlineData(".PDF", SearchMode.Extension, true, "")]
     [InlineData(".PDF", SearchMode.Extension, false, "report_2024.pdf")]
-    [InlineData("path:", SearchMode.PathHash, true, "docs|my_report.txt|report_2024.pdf|연말결산.docx|연말정산.xlsx")]
+    [InlineData("path:", SearchMode.PathHash, true, "docs|fy2024.csv|my_report.txt|report_2024.pdf|연말결산.docx|연말정산.xlsx")]
     [InlineData("path:docs", SearchMode.PathHash, true, "notes.md")]
     public async Task Search_finds_the_matching_visible_files_only(string text, SearchMode mode, bool isCaseSensitive, string expected)
     {
@@ -97,5 +99,9 @@ public class SearchTests(IndexedFolder fx) : IClassFixture<IndexedFolder>
         Assert.Equal(("my_report.txt", false), (second.Rows.Single().FileName, second.HasMore));
         // The path the program opens, as MftRecordViewModel.FullPath joins it.
         Assert.Equal(Path.Combine(fx.Files, "report_2024.pdf"), Path.Combine(top.DriveLetter, top.FullPath.TrimStart('\\', '/')));
+
+        // No initials start with ㅁ; both Korean names hold it, and the second page has the second.
+        var initials = await fx.Db.SearchAsync("ㅁ", 1, 1, false, SearchMode.Initials, default);
+        Assert.Equal(("연말정산.xlsx", false), (initials.Rows.Single().FileName, initials.HasMore));
     }
 }

@@ -53,13 +53,15 @@ public class SettingsTests
     }
 
     [Fact]
-    public void BrokenJson_GivesPlainModel()
+    public void BrokenJson_GivesDefaultsAndKeepsTheFile()
     {
         var manager = Restart("{ broken");
 
-        Assert.False(manager.Setting.ShowHiddenFiles);
-        Assert.Empty(manager.Commands);
+        Assert.True(manager.Setting.ShowHiddenFiles);
+        Assert.Equal(4, manager.Commands.Count);
         Assert.Equal("{ broken", File.ReadAllText(LocalPaths.SettingPath));
+        manager.SaveSetting();
+        Assert.Equal("{ broken", File.ReadAllText(LocalPaths.SettingPath + ".bak"));
     }
 
     [Fact]

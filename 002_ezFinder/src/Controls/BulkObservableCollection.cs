@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
@@ -52,20 +53,15 @@ public class BulkObservableCollection<T> : ObservableCollection<T>
                 // Items is changed directly so that no per-item events fire, and one Reset
                 // follows.
                 foreach (var it in items) Items.Add(it);
+                OnPropertyChanged(new PropertyChangedEventArgs(nameof(Count)));
+                OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
                 OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
             }
             else
             {
-                foreach (var it in items) Items.Add(it);
-                // The items sequence is enumerated three times, so it must give the same items
-                // each time; the start index assumes that.
-                OnCollectionChanged(
-                    new NotifyCollectionChangedEventArgs(
-                        NotifyCollectionChangedAction.Add,
-                        items.ToList(),
-                        Items.Count - items.Count()
-                    )
-                );
+                // Add raises an Add event per item, with Count and the indexer, since WPF's
+                // collection views take no Add event that carries several items.
+                foreach (var it in items.ToList()) Add(it);
             }
             
         }, DispatcherPriority.DataBind);
@@ -76,18 +72,9 @@ public class BulkObservableCollection<T> : ObservableCollection<T>
         if (items == null) return;
         InvokeIfRequired(() =>
         {
-            var start = Items.Count;
             var list = items.ToList();
-            foreach (var it in list) Items.Add(it);
-            // Empty input raises no event, since an Add event with no items is not useful.
-            if (list.Count == 0) return;
-            OnCollectionChanged(
-                new NotifyCollectionChangedEventArgs(
-                    NotifyCollectionChangedAction.Add,
-                    list,
-                    start
-                )
-            );
+            // One Add event per item, as in ReplaceRange; empty input raises none.
+            foreach (var it in list) Add(it);
         }, DispatcherPriority.DataBind);
     }
 
@@ -99,10 +86,9 @@ public class BulkObservableCollection<T> : ObservableCollection<T>
             var toRemove = Items.Where(i => match(i)).ToList();
             if (toRemove.Count == 0) return;
             // Remove deletes the first equal element, so with duplicates a different instance may
-            // go; the Remove event carries no index, which some list views reject.
-            foreach (var it in toRemove) Items.Remove(it);
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(
-                NotifyCollectionChangedAction.Remove, toRemove));
+            // go; each removal raises its own Remove event with its index, as WPF's list views
+            // need, and Count and the indexer change.
+            foreach (var it in toRemove) Remove(it);
         }, DispatcherPriority.DataBind);
     }
 

@@ -195,7 +195,7 @@ public sealed class DbSearchEngine : IDisposable
 			{
 				cmd.CommandText = query;
 				cmd.Parameters.AddWithValue("@needle", needle);
-				cmd.Parameters.AddWithValue("@limit", pageSize);
+				cmd.Parameters.AddWithValue("@limit", pageSize * (pageIndex + 2));
 
 				try
 				{
@@ -260,8 +260,8 @@ public sealed class DbSearchEngine : IDisposable
 		{
 			cmd.CommandText = ftsQuery;
 			// The needle is quoted as one FTS5 phrase and the trailing * makes it a prefix query.
-			// Quote characters inside the needle are not removed here.
-			cmd.Parameters.AddWithValue("@fts", "\"" + needle + "\"" + "*");
+			// A quote character inside the needle is doubled, as FTS5 strings escape it.
+			cmd.Parameters.AddWithValue("@fts", "\"" + needle.Replace("\"", "\"\"") + "\"" + "*");
 			cmd.Parameters.AddWithValue("@limit", pageSize * (pageIndex + 2));
 			{
 				try
@@ -280,7 +280,7 @@ public sealed class DbSearchEngine : IDisposable
 			}
 		}
 		// 2️⃣ SUBSTRING (FTS 실패 또는 결과 부족 시)
-		if (string.IsNullOrEmpty(safeNeedle) || pageIndex > 0 && results.Count < pageSize * (pageIndex + 1) || pageIndex == 0 && results.Count == 0)
+		if (string.IsNullOrEmpty(safeNeedle) || pageIndex > 0 && results.Count <= pageSize * (pageIndex + 1) || pageIndex == 0 && results.Count <= pageSize)
 		{
 			sw.Restart();
 			int subCount = 0;
@@ -384,9 +384,9 @@ public sealed class DbSearchEngine : IDisposable
                     ORDER BY m.mtime DESC, m.file_name_len, m.file_name_lc
                     LIMIT @limit";
 				cmd.Parameters.AddWithValue("@needle", needle);
-				// The substring pass asks only for pageSize rows, while the prefix pass asks for
-				// pageSize * (pageIndex + 2).
-				cmd.Parameters.AddWithValue("@limit", pageSize);
+				// Like the prefix pass, every page up to the requested one plus one more, since
+				// the pages are cut from both passes together below.
+				cmd.Parameters.AddWithValue("@limit", pageSize * (pageIndex + 2));
 
 				try
 				{
@@ -430,25 +430,29 @@ public sealed class DbSearchEngine : IDisposable
 		SplitMixedParts(text, out string filePart, out string initPart, out bool fileFirst);
 
 		string nextFile = string.IsNullOrEmpty(filePart) ? filePart : NextString(filePart);
+		// The part typed first bounds the range of its own column, and the other part is matched
+		// right after it in the other column: "연말ㅈ" is file names from "연말" with initials going
+		// on with "ㅈ", "ㅇㅁ정" is initials from "ㅇㅁ" with file names going on with "정".
+		string leadCol = fileFirst ? "file_name_lc" : "initials_lc", tailCol = fileFirst ? "initials_lc" : "file_name_lc";
 
 		// 1️⃣ Prefix 검색 (파일명 + 초성 동시에 일치)
 		using (var cmd = _connect.CreateCommand())
 		{
 			int prefixCount = 0;
-			cmd.CommandText = @"
+			cmd.CommandText = $@"
                 SELECT m.*, p.full_path
                 FROM MftRecords AS m
                 LEFT JOIN PathCache AS p ON m.path_cache_id = p.id
                 WHERE m.is_deleted=0
                   AND (m.is_hidden & (1|2|8)) = 0
-                  AND m.file_name_lc >= @filePrefix
-                  AND m.file_name_lc < @fileNext
-                  AND substr(m.initials_lc, length(@filePrefix)+1, length(@initPart)) = @initPart
+                  AND m.{leadCol} >= @lead
+                  AND m.{leadCol} < @leadNext
+                  AND substr(m.{tailCol}, length(@lead)+1, length(@tail)) = @tail
                 ORDER BY m.mtime DESC, m.file_name_len, m.file_name_lc
                 LIMIT @limit";
-			cmd.Parameters.AddWithValue("@filePrefix", filePart);
-			cmd.Parameters.AddWithValue("@fileNext", nextFile);
-			cmd.Parameters.AddWithValue("@initPart", initPart);
+			cmd.Parameters.AddWithValue("@lead", fileFirst ? filePart : initPart);
+			cmd.Parameters.AddWithValue("@leadNext", fileFirst ? nextFile : NextInitialString(initPart));
+			cmd.Parameters.AddWithValue("@tail", fileFirst ? initPart : filePart);
 			cmd.Parameters.AddWithValue("@limit", pageSize * (pageIndex + 2));
 
 			using var reader = await cmd.ExecuteReaderAsync(ct);
@@ -480,7 +484,7 @@ public sealed class DbSearchEngine : IDisposable
 				// The substring pass looks for the whole raw text inside initials_lc, not just
 				// initPart.
 				cmd.Parameters.AddWithValue("@needle", text);
-				cmd.Parameters.AddWithValue("@limit", pageSize);
+				cmd.Parameters.AddWithValue("@limit", pageSize * (pageIndex + 2));
 
 				try
 				{
@@ -587,11 +591,11 @@ public sealed class DbSearchEngine : IDisposable
 	{
 		if (string.IsNullOrEmpty(s)) return s;
 		var chars = s.ToCharArray();
-		// When the last character is 0xD7A3, the last Hangul syllable, the code appends "\0"
-		// instead of incrementing it.
+		// When the last character is 0xD7A3, the last Hangul syllable, the bound ends in the code
+		// point after it, so longer names that start with s stay below the bound.
 		if (chars[chars.Length - 1] == 0xD7A3)
 		{
-			return s + "\0";
+			return s.Substring(0, s.Length - 1) + '\uD7A4';
 		}
 		chars[chars.Length - 1]++;
 		return new string(chars);
@@ -617,27 +621,27 @@ public sealed class DbSearchEngine : IDisposable
 	}
 
 	/// <summary>
-	/// This follows the order of the 14 basic compatibility consonants. After ㅎ it moves to '가',
-	/// and any other character just moves up one code point.
+	/// Every character moves up one code point, so the range [needle, next) holds only initials
+	/// that start with the needle: ㄱ stops before ㄲ, and ㅎ before the vowels.
 	/// </summary>
 	static char GetNextInitial(char ch)
 	{
 		return ch switch
 		{
-			'ㄱ' => 'ㄴ',
-			'ㄴ' => 'ㄷ',
-			'ㄷ' => 'ㄹ',
-			'ㄹ' => 'ㅁ',
+			'ㄱ' => 'ㄲ',
+			'ㄴ' => 'ㄵ',
+			'ㄷ' => 'ㄸ',
+			'ㄹ' => 'ㄺ',
 			'ㅁ' => 'ㅂ',
-			'ㅂ' => 'ㅅ',
-			'ㅅ' => 'ㅇ',
+			'ㅂ' => 'ㅃ',
+			'ㅅ' => 'ㅆ',
 			'ㅇ' => 'ㅈ',
-			'ㅈ' => 'ㅊ',
+			'ㅈ' => 'ㅉ',
 			'ㅊ' => 'ㅋ',
 			'ㅋ' => 'ㅌ',
 			'ㅌ' => 'ㅍ',
 			'ㅍ' => 'ㅎ',
-			'ㅎ' => '가',
+			'ㅎ' => 'ㅏ',
 			_ => (char)(ch + 1)
 		};
 	}

@@ -36,8 +36,7 @@ namespace ezFinder.Services
             }
             else
             {
-                // LoadSetting never returns null here; unreadable or broken JSON gives a plain new
-                // SettingModel rather than CreateDefault.
+                // Unreadable or broken JSON gives null from LoadSetting, and so the defaults.
                 Setting = LoadSetting() ?? SettingModel.CreateDefault();
                 if (Setting == null)
                 {
@@ -69,7 +68,10 @@ namespace ezFinder.Services
                 }
                 catch (Exception)
                 {
-                    // json 파일이 잘못되었을 경우, 기본 설정 반환
+                    // json 파일이 잘못되었을 경우, 기본 설정 반환. The file is copied to .bak first, so
+                    // the next save keeps the commands and shortcuts it held.
+                    try { File.Copy(_path, _path + ".bak", true); } catch (Exception) { }
+                    return null;
                 }
             }
             return new SettingModel(); // 기본 설정 반환

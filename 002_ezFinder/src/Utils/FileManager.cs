@@ -240,9 +240,10 @@
       /// </summary>
       private static ImageSource GetIconFromShell(string dll, int index)
       {
-          // Builds a "path,index" string that names an icon resource inside a system DLL.
-          var path = $"{Environment.SystemDirectory}\\{dll},{index}";
-          using var icon = Drawing.Icon.ExtractAssociatedIcon(path)!;
+          // The icon at that index inside a system DLL; ExtractAssociatedIcon would take the
+          // file's own icon only, and a "path,index" string names no file.
+          var path = $"{Environment.SystemDirectory}\\{dll}";
+          using var icon = Drawing.Icon.ExtractIcon(path, index)!;
           return Imaging.CreateBitmapSourceFromHIcon(
               icon.Handle,
               Int32Rect.Empty,
@@ -298,10 +299,12 @@
               // stream once the using block closes it.
               bmp.CacheOption = BitmapCacheOption.OnLoad;
               bmp.StreamSource = fs;
-              // Only the width is set, so the height follows the aspect ratio; a 1024x512 image at
-              // 256 decodes to 256x128.
-              if (maxSide > targetSizePx)
+              // Only the longer side is set, so the other follows the aspect ratio; a 1024x512
+              // image at 256 decodes to 256x128, a 512x1024 one to 128x256.
+              if (maxSide > targetSizePx && origW >= origH)
                   bmp.DecodePixelWidth = targetSizePx;
+              else if (maxSide > targetSizePx)
+                  bmp.DecodePixelHeight = targetSizePx;
               bmp.EndInit();
               bmp.Freeze();
               return bmp;

@@ -55,6 +55,7 @@
       private static extern int SHBindToParent(IntPtr pidl, ref Guid riid, out IShellFolder ppv, out IntPtr ppidlLast);
 
       [DllImport("user32.dll")] private static extern IntPtr CreatePopupMenu();
+      [DllImport("user32.dll")] private static extern bool DestroyMenu(IntPtr hMenu);
       [DllImport("user32.dll")] private static extern bool GetCursorPos(out POINT pt);
       [DllImport("user32.dll")] private static extern uint TrackPopupMenu(IntPtr hMenu, uint flags, int x, int y, int r, IntPtr hwnd, IntPtr rect);
 
@@ -79,39 +80,49 @@
       public static void Show(string filePath, Window owner)
       {
           // 1) IDLIST + ShellFolder
-          SHParseDisplayName(filePath, IntPtr.Zero, out var pidl, 0, out _);
-          Guid iidShellFolder = typeof(IShellFolder).GUID;
-          // The child pidl is relative to the parent folder, which is the form GetUIObjectOf
-          // expects.
-          SHBindToParent(pidl, ref iidShellFolder, out var folder, out var lastItem);
-
-          // 2) IContextMenu
-          Guid iidContextMenu = typeof(IContextMenu).GUID;
-          folder.GetUIObjectOf(IntPtr.Zero, 1, new[] { lastItem }, ref iidContextMenu, IntPtr.Zero, out var ctx);
-
-          // 3) 팝업 생성 / 쿼리
-          IntPtr hMenu = CreatePopupMenu();
-          // Command IDs start at 1, so 0 stays free to mean a cancelled menu.
-          ctx.QueryContextMenu(hMenu, 0, 1, 0x7FFF, 0);
-
-          // 4) 마우스 위치에 표시
-          GetCursorPos(out var pt);
-          var hwnd = new WindowInteropHelper(owner).Handle;
-
-          const uint TPM_RETURNCMD = 0x00000100u;   // 선택된 커맨드 ID 만 반환
-          // With TPM_RETURNCMD the chosen ID is returned instead of being posted, so it can be
-          // invoked directly below.
-          uint cmd = TrackPopupMenu(hMenu, TPM_RETURNCMD, pt.X, pt.Y, 0, hwnd, IntPtr.Zero);
-          if (cmd == 0) return;                     // 취소됨
-
-          var ci = new CMINVOKECOMMANDINFO
+          // A path that no longer exists or can't be parsed shows no menu.
+          if (SHParseDisplayName(filePath, IntPtr.Zero, out var pidl, 0, out _) != 0) return;
+          IntPtr hMenu = IntPtr.Zero;
+          try
           {
-              cbSize = Marshal.SizeOf<CMINVOKECOMMANDINFO>(),
-              hwnd = hwnd,
-              lpVerb = (IntPtr)(cmd - 1),
-              nShow = 1
-          };
-          ctx.InvokeCommand(ref ci);
+              Guid iidShellFolder = typeof(IShellFolder).GUID;
+              // The child pidl is relative to the parent folder, which is the form GetUIObjectOf
+              // expects; it points into pidl, so only pidl is freed.
+              if (SHBindToParent(pidl, ref iidShellFolder, out var folder, out var lastItem) != 0) return;
 
+              // 2) IContextMenu
+              Guid iidContextMenu = typeof(IContextMenu).GUID;
+              folder.GetUIObjectOf(IntPtr.Zero, 1, new[] { lastItem }, ref iidContextMenu, IntPtr.Zero, out var ctx);
+
+              // 3) 팝업 생성 / 쿼리
+              hMenu = CreatePopupMenu();
+              // Command IDs start at 1, so 0 stays free to mean a cancelled menu.
+              ctx.QueryContextMenu(hMenu, 0, 1, 0x7FFF, 0);
+
+              // 4) 마우스 위치에 표시
+              GetCursorPos(out var pt);
+              var hwnd = new WindowInteropHelper(owner).Handle;
+
+              const uint TPM_RETURNCMD = 0x00000100u;   // 선택된 커맨드 ID 만 반환
+              // With TPM_RETURNCMD the chosen ID is returned instead of being posted, so it can be
+              // invoked directly below.
+              uint cmd = TrackPopupMenu(hMenu, TPM_RETURNCMD, pt.X, pt.Y, 0, hwnd, IntPtr.Zero);
+              if (cmd == 0) return;                     // 취소됨
+
+              var ci = new CMINVOKECOMMANDINFO
+              {
+                  cbSize = Marshal.SizeOf<CMINVOKECOMMANDINFO>(),
+                  hwnd = hwnd,
+                  lpVerb = (IntPtr)(cmd - 1),
+                  nShow = 1
+              };
+              ctx.InvokeCommand(ref ci);
+          }
+          finally
+          {
+              // The menu and the item ID list are this call's, whether a command ran or not.
+              if (hMenu != IntPtr.Zero) DestroyMenu(hMenu);
+              Marshal.FreeCoTaskMem(pidl);
+          }
       }
   }

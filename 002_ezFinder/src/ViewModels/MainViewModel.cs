@@ -184,7 +184,9 @@ namespace ezFinder.ViewModels
                 }
             }
 
-            // Without the service, non-image files keep whatever icon was shown before.
+            // A non-image file shows no preview, and without the service no icon either.
+            IsThumbnailImage = false;
+            SelectedFileIcon = null;
             if (_onService)
             {
                 var icon = WorkerCmd.RequestFileIcon(SelectedFilePath, 128);
@@ -509,13 +511,14 @@ namespace ezFinder.ViewModels
 
                 var dbTime = sw.ElapsedMilliseconds;
 
-                // After this point cancellation is not rechecked on the UI thread, so a page
-                // fetched just before a new search can still be appended.
+                // Checked again on the UI thread below, so a page fetched just before a new
+                // search is not appended to the new results.
                 if (token.IsCancellationRequested) return;
 
                 // 4) UI에 append
                 await Application.Current.Dispatcher.InvokeAsync(() =>
                 {
+                    if (token.IsCancellationRequested) return;
                     var ms = sw.ElapsedMilliseconds;
 
                     // ---- 선택 항목 보존 ----
@@ -581,8 +584,8 @@ namespace ezFinder.ViewModels
                     {
                         // 아니면 새로 불러온 첫 번째 row로 선택
                         var firstNew = rows.FirstOrDefault();
-                        // If rows is empty, firstNew is null and dereferencing Reference throws,
-                        // which the general catch below swallows.
+                        // If rows is empty, firstNew is the default record, whose Reference 0
+                        // matches no row, so nothing is selected.
                         SelectedFile = SearchResults
                                         .FirstOrDefault(x => x?.Reference == firstNew.Reference);
                     }

@@ -37,6 +37,7 @@ namespace ezFinder.Views
         /// it does not jump under the cursor.
         /// </summary>
         private Point _dragOffset;
+        private MainViewModel.AlwaysOnTopMode _topMode;
 
         /// <summary>
         /// The message id comes from App, so whoever posts it and this hook use the same value.
@@ -210,6 +211,8 @@ namespace ezFinder.Views
             {
                 vm.SearchText = SearchTextBox.Text;
             }
+            if (_topMode == MainViewModel.AlwaysOnTopMode.WhileSearching)
+                ApplyTopmostBySearch(SearchTextBox.Text);
         }
 
         /// <summary>
@@ -442,16 +445,22 @@ namespace ezFinder.Views
 
         private void Menu_AlwaysOnTop_Off_Click(object sender, RoutedEventArgs e)
         {
+            _topMode = MainViewModel.AlwaysOnTopMode.Off;
             Topmost = false;
         }
 
         private void Menu_AlwaysOnTop_Always_Click(object sender, RoutedEventArgs e)
         {
+            _topMode = MainViewModel.AlwaysOnTopMode.Always;
             Topmost = true;
         }
 
+        /// <summary>
+        /// From now on, each change of the search text sets Topmost again.
+        /// </summary>
         private void Menu_AlwaysOnTop_WhileSearch_Click(object sender, RoutedEventArgs e)
         {
+            _topMode = MainViewModel.AlwaysOnTopMode.WhileSearching;
             if (DataContext is MainViewModel vm)
             {
                 ApplyTopmostBySearch(vm.SearchText);

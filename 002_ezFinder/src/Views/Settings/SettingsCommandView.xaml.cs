@@ -152,6 +152,12 @@ public partial class SettingsCommandView : UserControl
                 _adornerLayer?.Remove(_ghostAdorner);
                 _ghostAdorner = null;
                 _adornerLayer = null;
+                // A drag cancelled or released outside the list gets no Drop, so its line and
+                // item are cleared here too.
+                if (_insertionAdorner != null)
+                    AdornerLayer.GetAdornerLayer(listView)?.Remove(_insertionAdorner);
+                _insertionAdorner = null;
+                _draggedItem = null;
             }
         }
     }
@@ -227,8 +233,10 @@ public partial class SettingsCommandView : UserControl
 
         if (_insertionIndex == -1)
         {
-            // Below every row center, the gap is after the last item, at index Count.
+            // Below every row center, the gap is after the last item, at index Count; the line
+            // drawn at an earlier row is hidden.
             _insertionIndex = listView.Items.Count;
+            _insertionAdorner?.Hide();
         }
 
         // ⭐ 슬라이딩 효과 적용
@@ -348,7 +356,7 @@ public partial class SettingsCommandView : UserControl
 
         var layer = AdornerLayer.GetAdornerLayer(listView);
 
-        // One line adorner is reused across DragOver events and is removed only in Drop.
+        // One line adorner is reused across DragOver events and is removed when the drag ends.
         if (_insertionAdorner == null)
         {
             _insertionAdorner =

@@ -139,6 +139,12 @@ namespace ezFinder.Views.Settings
                     _adornerLayer?.Remove(_ghostAdorner);
                     _ghostAdorner = null;
                     _adornerLayer = null;
+                    // A drag cancelled or released outside the list gets no Drop, so its line and
+                    // item are cleared here too.
+                    if (_insertionAdorner != null)
+                        AdornerLayer.GetAdornerLayer(listView)?.Remove(_insertionAdorner);
+                    _insertionAdorner = null;
+                    _draggedItem = null;
                 }
             }
         }
@@ -205,8 +211,12 @@ namespace ezFinder.Views.Settings
             }
 
             // Pointer below every realized row's midpoint means append at the end; no line is
-            // drawn for this case.
-            if (_insertionIndex == -1) _insertionIndex = listView.Items.Count;
+            // drawn for this case, and one drawn before is hidden.
+            if (_insertionIndex == -1)
+            {
+                _insertionIndex = listView.Items.Count;
+                _insertionAdorner?.Hide();
+            }
 
             ApplySlidingEffect(listView, _insertionIndex);
             e.Handled = true;

@@ -213,8 +213,9 @@ namespace ezFinder.Views.Settings
 
                     _viewInfoModel.Apply();
 
-                    // Unlike the save button, this path does not rebuild the keyboard hook.
+                    // As with the save button, the hook is rebuilt after saving.
                     SettingManager.Instance.SaveSetting();
+                    ShortcutKeyHook.ReinitHook();
 
                     DialogResult = true;
                     this.Close();
