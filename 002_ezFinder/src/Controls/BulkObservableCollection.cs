@@ -59,9 +59,7 @@ public class BulkObservableCollection<T> : ObservableCollection<T>
             }
             else
             {
-                // Add raises an Add event per item, with Count and the indexer, since WPF's
-                // collection views take no Add event that carries several items.
-                foreach (var it in items.ToList()) Add(it);
+                AddRange(items);
             }
             
         }, DispatcherPriority.DataBind);
@@ -73,7 +71,8 @@ public class BulkObservableCollection<T> : ObservableCollection<T>
         InvokeIfRequired(() =>
         {
             var list = items.ToList();
-            // One Add event per item, as in ReplaceRange; empty input raises none.
+            // Add raises an Add event per item, with Count and the indexer, since WPF's collection
+            // views take no Add event that carries several items; empty input raises none.
             foreach (var it in list) Add(it);
         }, DispatcherPriority.DataBind);
     }
