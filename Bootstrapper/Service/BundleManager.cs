@@ -644,7 +644,7 @@ internal class BundleManager
                     // Current or NewerInstalled status set by an earlier related bundle is never
                     // downgraded to OlderInstalled. This relies on the numeric order of
                     // BundleStateEnum values.
-                    if ((int)RelatedBundleStatus <= (int)BundleStateEnum.Incompatible) {
+                    if (RelatedBundleStatus <= BundleStateEnum.Incompatible) {
                         RelatedBundleStatus = BundleStateEnum.OlderInstalled;
                     }
                 } else if (versionComparisonResult == 0) {
