@@ -5,6 +5,7 @@ using Bootstrapper.Util;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Fenravik.Core;
+using Fenravik.Core.Enums;
 using Fenravik.Core.Models.Request.MetaData;
 using Fenravik.Core.Models.Response;
 using Fenravik.Core.Services;
@@ -13,10 +14,12 @@ using Fenravik.Core.Windows;
 using Fenravik.Core.Windows.Explorer;
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using WixToolset.BootstrapperApplicationApi;
 using WindowsShell = IWshRuntimeLibrary.WshShell;
 using IWshShortcut = IWshRuntimeLibrary.IWshShortcut;
 
@@ -46,7 +49,7 @@ namespace Bootstrapper.ViewModel
         private IRelayCommand? completedCommand;
 
         [ObservableProperty]
-        private WixToolset.BootstrapperApplicationApi.LaunchAction launchActionForUi;
+        private LaunchAction launchActionForUi;
 
         [ObservableProperty]
         private bool isDetected = false;
@@ -105,7 +108,7 @@ namespace Bootstrapper.ViewModel
 
         private void ValidHighVersionInstalled()
         {
-            if (LaunchActionForUi == WixToolset.BootstrapperApplicationApi.LaunchAction.Install)
+            if (LaunchActionForUi == LaunchAction.Install)
             {
                 if (BundleManager.Instance.RelatedBundleStatus != BundleStateEnum.NotInstalled)
                 {
@@ -116,34 +119,34 @@ namespace Bootstrapper.ViewModel
             }
         }
 
-        public void AfterDetect(WixToolset.BootstrapperApplicationApi.LaunchAction followupAction)
+        public void AfterDetect(LaunchAction followupAction)
         {
             try
             {
-                BundleManager.Instance.Engine.Log(WixToolset.BootstrapperApplicationApi.LogLevel.Standard, nameof(AfterDetect));
+                BundleManager.Instance.Engine.Log(LogLevel.Standard, nameof(AfterDetect));
                 BundleManager.Instance.RootFolderName = EnvConfig.DataRootFolderName;
 
-                if (BundleManager.Instance.RelatedBundleStatus == BundleStateEnum.OlderInstalled || followupAction == WixToolset.BootstrapperApplicationApi.LaunchAction.UpdateReplace || followupAction == WixToolset.BootstrapperApplicationApi.LaunchAction.UpdateReplaceEmbedded)
+                if (BundleManager.Instance.RelatedBundleStatus == BundleStateEnum.OlderInstalled || followupAction == LaunchAction.UpdateReplace || followupAction == LaunchAction.UpdateReplaceEmbedded)
                 {
                     BeginCommand = BaseBeginUpdateCommand;
                     ExecuteCommand = UpdateCommand;
                     CompletedCommand = BaseAfterUpdateCommand;
-                    LaunchActionForUi = WixToolset.BootstrapperApplicationApi.LaunchAction.UpdateReplace;
+                    LaunchActionForUi = LaunchAction.UpdateReplace;
                     SetAdInstallSetting();
                 }
-                else if (BundleManager.Instance.RelatedBundleStatus == BundleStateEnum.Current || followupAction == WixToolset.BootstrapperApplicationApi.LaunchAction.Uninstall || followupAction == WixToolset.BootstrapperApplicationApi.LaunchAction.UnsafeUninstall)
+                else if (BundleManager.Instance.RelatedBundleStatus == BundleStateEnum.Current || followupAction == LaunchAction.Uninstall || followupAction == LaunchAction.UnsafeUninstall)
                 {
                     BeginCommand = BaseBeginUninstallCommand;
                     ExecuteCommand = UninstallCommand;
                     CompletedCommand = BaseAfterUninstallCommand;
-                    LaunchActionForUi = WixToolset.BootstrapperApplicationApi.LaunchAction.Uninstall;
+                    LaunchActionForUi = LaunchAction.Uninstall;
                 }
                 else
                 {
                     BeginCommand = BaseBeginInstallCommand;
                     ExecuteCommand = InstallCommand;
                     CompletedCommand = BaseAfterInstallCommand;
-                    LaunchActionForUi = WixToolset.BootstrapperApplicationApi.LaunchAction.Install;
+                    LaunchActionForUi = LaunchAction.Install;
                     SetAdInstallSetting();
                 }
 
@@ -153,7 +156,7 @@ namespace Bootstrapper.ViewModel
                 ValidHighVersionInstalled();
                 if (BundleManager.Instance.IncludeRun || BundleManager.Instance.AutoRun)
                 {
-                    if (LaunchActionForUi != WixToolset.BootstrapperApplicationApi.LaunchAction.UpdateReplace)
+                    if (LaunchActionForUi != LaunchAction.UpdateReplace)
                     {
                         ApplicationManager.Instance.ShutDown();
                     }
@@ -162,7 +165,7 @@ namespace Bootstrapper.ViewModel
             }
             catch (Exception e)
             {
-                BundleManager.Instance.Engine.Log(WixToolset.BootstrapperApplicationApi.LogLevel.Error, $"Error: {e}");
+                BundleManager.Instance.Engine.Log(LogLevel.Error, $"Error: {e}");
             }
             finally
             {
@@ -174,7 +177,7 @@ namespace Bootstrapper.ViewModel
         {
             try
             {
-                BundleManager.Instance.Engine.Log(WixToolset.BootstrapperApplicationApi.LogLevel.Standard, nameof(BeginApply));
+                BundleManager.Instance.Engine.Log(LogLevel.Standard, nameof(BeginApply));
                 OnPropertyChanged(nameof(BaStatus));
                 ProcessUtil.KillProcess(EnvConfig.ProgramName);
                 _mutex_Program = new MutexHelper(MutexHelper.Update);
@@ -182,7 +185,7 @@ namespace Bootstrapper.ViewModel
             }
             catch (Exception e)
             {
-                BundleManager.Instance.Engine.Log(WixToolset.BootstrapperApplicationApi.LogLevel.Error, $"{nameof(BeginApply)} Error: {e}");
+                BundleManager.Instance.Engine.Log(LogLevel.Error, $"{nameof(BeginApply)} Error: {e}");
             }
         }
 
@@ -190,7 +193,7 @@ namespace Bootstrapper.ViewModel
         {
             try
             {
-                BundleManager.Instance.Engine.Log(WixToolset.BootstrapperApplicationApi.LogLevel.Standard, nameof(AfterApply));
+                BundleManager.Instance.Engine.Log(LogLevel.Standard, nameof(AfterApply));
                 ErrorType = BundleManager.Instance.ErrorType;
 
                 _mutex_Program?.Dispose();
@@ -202,7 +205,7 @@ namespace Bootstrapper.ViewModel
             }
             catch (Exception e)
             {
-                BundleManager.Instance.Engine.Log(WixToolset.BootstrapperApplicationApi.LogLevel.Error, $"{nameof(AfterApply)} Error: {e}");
+                BundleManager.Instance.Engine.Log(LogLevel.Error, $"{nameof(AfterApply)} Error: {e}");
             }
             finally
             {
@@ -213,7 +216,7 @@ namespace Bootstrapper.ViewModel
         [RelayCommand]
         private async Task ExitAsync()
         {
-            if (LaunchActionForUi != WixToolset.BootstrapperApplicationApi.LaunchAction.Uninstall)
+            if (LaunchActionForUi != LaunchAction.Uninstall)
             {
                 if (BundleManager.Instance.BaStatus == BaStateEnum.Applied)
                 {
@@ -255,7 +258,7 @@ namespace Bootstrapper.ViewModel
         [RelayCommand]
         private void Term()
         {
-            string lang = System.Globalization.CultureInfo.CurrentUICulture.Name;
+            string lang = CultureInfo.CurrentUICulture.Name;
             Process.Start(new ProcessStartInfo(UrlUtil.GetFrontPageUrl([$"/{lang}", Urls.TermUrl])) { UseShellExecute = true });
         }
 
@@ -263,7 +266,7 @@ namespace Bootstrapper.ViewModel
         private async Task BaseBeginInstallAsync()
         {
             await ClientHelper.TryUpdateClientAsync(BundleManager.Instance.BundleVersion, BundleManager.Instance.PartnerCode).ConfigureAwait(false);
-            LogHelper.LoggingAsync(Fenravik.Core.Enums.EventTypeEnum.Install, Fenravik.Core.Enums.EventNameEnum.Install);
+            LogHelper.LoggingAsync(EventTypeEnum.Install, EventNameEnum.Install);
 
             if (this.CanDownloadAd())
             {
@@ -279,7 +282,7 @@ namespace Bootstrapper.ViewModel
                 return;
             }
 
-            BundleManager.Instance.PlanAndApply(WixToolset.BootstrapperApplicationApi.LaunchAction.Install);
+            BundleManager.Instance.PlanAndApply(LaunchAction.Install);
 
             CommandManager.InvalidateRequerySuggested();
         }
@@ -287,7 +290,7 @@ namespace Bootstrapper.ViewModel
         [RelayCommand]
         private async Task BaseAfterInstallAsync()
         {
-            await LogHelper.LoggingAsync(Fenravik.Core.Enums.EventTypeEnum.Install, Fenravik.Core.Enums.EventNameEnum.InstallComplete, new MetaDataInstallCompleteModel(this.CheckAdAgreement, this.BaStatus.ToString(), BundleManager.Instance.ErrorMessage)).ConfigureAwait(false);
+            await LogHelper.LoggingAsync(EventTypeEnum.Install, EventNameEnum.InstallComplete, new MetaDataInstallCompleteModel(this.CheckAdAgreement, this.BaStatus.ToString(), BundleManager.Instance.ErrorMessage)).ConfigureAwait(false);
             CustomAfterInstall();
         }
 
@@ -310,7 +313,7 @@ namespace Bootstrapper.ViewModel
                 return;
             }
 
-            BundleManager.Instance.PlanAndApply(WixToolset.BootstrapperApplicationApi.LaunchAction.Uninstall);
+            BundleManager.Instance.PlanAndApply(LaunchAction.Uninstall);
 
             CommandManager.InvalidateRequerySuggested();
         }
@@ -318,7 +321,7 @@ namespace Bootstrapper.ViewModel
         [RelayCommand]
         private async Task BaseAfterUninstallAsync()
         {
-            await LogHelper.LoggingAsync(Fenravik.Core.Enums.EventTypeEnum.UnInstall, Fenravik.Core.Enums.EventNameEnum.InstallComplete).ConfigureAwait(false);
+            await LogHelper.LoggingAsync(EventTypeEnum.UnInstall, EventNameEnum.InstallComplete).ConfigureAwait(false);
         }
 
         private bool CanUpdate()
@@ -345,7 +348,7 @@ namespace Bootstrapper.ViewModel
                 return;
             }
 
-            BundleManager.Instance.PlanAndApply(WixToolset.BootstrapperApplicationApi.LaunchAction.Install);
+            BundleManager.Instance.PlanAndApply(LaunchAction.Install);
 
             CommandManager.InvalidateRequerySuggested();
         }
@@ -358,7 +361,7 @@ namespace Bootstrapper.ViewModel
                 await ClientHelper.TryUpdateClientAsync(BundleManager.Instance.BundleVersion, BundleManager.Instance.PartnerCode).ConfigureAwait(false);
             }
 
-            await LogHelper.LoggingAsync(Fenravik.Core.Enums.EventTypeEnum.Update, Fenravik.Core.Enums.EventNameEnum.InstallComplete, new MetaDataUpdateCompleteModel(BundleManager.Instance.RelatedBundleVersion, false, this.BaStatus.ToString(), BundleManager.Instance.ErrorMessage)).ConfigureAwait(false);
+            await LogHelper.LoggingAsync(EventTypeEnum.Update, EventNameEnum.InstallComplete, new MetaDataUpdateCompleteModel(BundleManager.Instance.RelatedBundleVersion, false, this.BaStatus.ToString(), BundleManager.Instance.ErrorMessage)).ConfigureAwait(false);
             CustomAfterUpdate();
         }
 
