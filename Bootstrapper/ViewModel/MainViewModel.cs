@@ -20,7 +20,7 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using WixToolset.BootstrapperApplicationApi;
-using WindowsShell = IWshRuntimeLibrary.WshShell;
+using WshShell = IWshRuntimeLibrary.WshShell;
 using IWshShortcut = IWshRuntimeLibrary.IWshShortcut;
 
 namespace Bootstrapper.ViewModel
@@ -443,7 +443,7 @@ namespace Bootstrapper.ViewModel
         {
             try
             {
-                var shell = (WindowsShell)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("72C24DD5-D70A-438B-8A42-98424B88AFB8"))!)!;
+                var shell = (WshShell)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("72C24DD5-D70A-438B-8A42-98424B88AFB8"))!)!;
                 var lnk = (IWshShortcut)shell.CreateShortcut(lnkPath);
 
                 if (!lnk.TargetPath.Contains(@"x86"))
