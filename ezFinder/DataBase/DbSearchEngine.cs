@@ -237,7 +237,7 @@ public sealed class DbSearchEngine : IDisposable
 
 		var sw = Stopwatch.StartNew();
 
-		string safeNeedle = ee(needle);
+		string safeNeedle = StripSearchSymbols(needle);
 		int ftsCount = 0;
 
 		string ftsQuery = @"
@@ -699,7 +699,7 @@ public sealed class DbSearchEngine : IDisposable
 	/// <summary>
 	/// ExcuteEngine 파일 이름 검색 문자열 수정
 	/// </summary>
-	internal static string ee(string input)
+	internal static string StripSearchSymbols(string input)
 	{
 		if (string.IsNullOrWhiteSpace(input))
 		{
