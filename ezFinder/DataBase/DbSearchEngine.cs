@@ -1,7 +1,6 @@
 using ezFinder.Models;
 using Microsoft.Data.Sqlite;
 using System.Data;
-using System.Diagnostics;
 
 namespace ezFinder.DataBase;
 
@@ -106,10 +105,8 @@ public sealed class DbSearchEngine : IDisposable
 		// 앞부분 검색 (정렬 push-down)
 		string next = NextString(needle);
 
-		var sw = Stopwatch.StartNew();
 		using (var cmd = _connect.CreateCommand())
 		{
-			int prefixCount = 0;
 			cmd.CommandText = $@"
                 SELECT m.*, p.full_path
                 FROM MftRecords AS m
@@ -132,13 +129,10 @@ public sealed class DbSearchEngine : IDisposable
 			{
 				var rec = MftRecordMapper.ReadMftRecord(reader);
 				if (seen.Add(rec.Id)) results.Add(rec);
-				prefixCount++;
 			}
 		}
 
 		// 포함(부분) 검색 - 300ms 타임아웃
-		sw.Restart();
-		int subCount = 0;
 		using (var cts = CancellationTokenSource.CreateLinkedTokenSource(ct))
 		{
 			// The substring pass has a 300 ms budget. If it is cancelled, whether by this timer or
@@ -205,7 +199,6 @@ public sealed class DbSearchEngine : IDisposable
 						var rec = MftRecordMapper.ReadMftRecord(reader);
 						// The seen set removes records found by both passes, keyed by record Id.
 						if (seen.Add(rec.Id)) results.Add(rec);
-						subCount++;
 					}
 				}
 				catch (OperationCanceledException) { }
@@ -235,10 +228,7 @@ public sealed class DbSearchEngine : IDisposable
 		var results = new List<MftRecord>();
 		var seen = new HashSet<long>(); // 중복 제거를 위한 집합
 
-		var sw = Stopwatch.StartNew();
-
 		string safeNeedle = StripSearchSymbols(needle);
-		int ftsCount = 0;
 
 		string ftsQuery = @"
                     SELECT m.*, p.full_path
@@ -271,7 +261,6 @@ public sealed class DbSearchEngine : IDisposable
 					{
 						var rec = MftRecordMapper.ReadMftRecord(reader);
 						if (seen.Add(rec.Id)) results.Add(rec);
-						ftsCount++;
 					}
 				}
 				catch (SqliteException)
@@ -282,8 +271,6 @@ public sealed class DbSearchEngine : IDisposable
 		// 2️⃣ SUBSTRING (FTS 실패 또는 결과 부족 시)
 		if (string.IsNullOrEmpty(safeNeedle) || pageIndex > 0 && results.Count <= pageSize * (pageIndex + 1) || pageIndex == 0 && results.Count <= pageSize)
 		{
-			sw.Restart();
-			int subCount = 0;
 			string subQuery = @"
                     SELECT m.*, p.full_path 
                     FROM MftRecords AS m
@@ -306,7 +293,6 @@ public sealed class DbSearchEngine : IDisposable
 				{
 					var rec = MftRecordMapper.ReadMftRecord(reader);
 					if (seen.Add(rec.Id)) results.Add(rec);
-					subCount++;
 				}
 			}
 		}
@@ -333,8 +319,6 @@ public sealed class DbSearchEngine : IDisposable
 		var results = new List<MftRecord>();
 		var seen = new HashSet<long>();
 
-		var sw = Stopwatch.StartNew();
-
 		// The upper bound is the needle with its last initial moved to the next one, so
 		// initials_lc in [needle, next) starts with the needle.
 		string next = NextInitialString(needle);
@@ -342,7 +326,6 @@ public sealed class DbSearchEngine : IDisposable
 		// 1️⃣ Prefix 검색 (자모 단위)
 		using (var cmd = _connect.CreateCommand())
 		{
-			int prefixCount = 0;
 			cmd.CommandText = @"
                 SELECT m.*, p.full_path 
                 FROM MftRecords AS m
@@ -362,13 +345,10 @@ public sealed class DbSearchEngine : IDisposable
 			{
 				var rec = MftRecordMapper.ReadMftRecord(reader);
 				if (seen.Add(rec.Id)) results.Add(rec);
-				prefixCount++;
 			}
 		}
 
 		// 2️⃣ Substring 검색 (자모 내부 포함)
-		sw.Restart();
-		int subCount = 0;
 		using (var cts = CancellationTokenSource.CreateLinkedTokenSource(ct))
 		{
 			cts.CancelAfter(300);
@@ -395,7 +375,6 @@ public sealed class DbSearchEngine : IDisposable
 					{
 						var rec = MftRecordMapper.ReadMftRecord(reader);
 						if (seen.Add(rec.Id)) results.Add(rec);
-						subCount++;
 					}
 				}
 				catch (OperationCanceledException) { }
@@ -424,8 +403,6 @@ public sealed class DbSearchEngine : IDisposable
 		var results = new List<MftRecord>();
 		var seen = new HashSet<long>();
 
-		var sw = Stopwatch.StartNew();
-
 		// pattern 분리: [파일명 part][초성 part]
 		SplitMixedParts(text, out string filePart, out string initPart, out bool fileFirst);
 
@@ -438,7 +415,6 @@ public sealed class DbSearchEngine : IDisposable
 		// 1️⃣ Prefix 검색 (파일명 + 초성 동시에 일치)
 		using (var cmd = _connect.CreateCommand())
 		{
-			int prefixCount = 0;
 			cmd.CommandText = $@"
                 SELECT m.*, p.full_path
                 FROM MftRecords AS m
@@ -460,13 +436,10 @@ public sealed class DbSearchEngine : IDisposable
 			{
 				var rec = MftRecordMapper.ReadMftRecord(reader);
 				if (seen.Add(rec.Id)) results.Add(rec);
-				prefixCount++;
 			}
 		}
 
 		// 2️⃣ Substring 검색 (초성 일부 포함, 300ms 제한)
-		sw.Restart();
-		int subCount = 0;
 		using (var cts = CancellationTokenSource.CreateLinkedTokenSource(ct))
 		{
 			cts.CancelAfter(300);
@@ -493,7 +466,6 @@ public sealed class DbSearchEngine : IDisposable
 					{
 						var rec = MftRecordMapper.ReadMftRecord(reader);
 						if (seen.Add(rec.Id)) results.Add(rec);
-						subCount++;
 					}
 				}
 				catch (OperationCanceledException) { }
