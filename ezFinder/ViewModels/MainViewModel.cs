@@ -290,7 +290,6 @@ namespace ezFinder.ViewModels
                     // Task.Delay already throws on cancellation; this check covers cancellation
                     // just as the delay completes.
                     if (token.IsCancellationRequested) return;
-                    var sw = Stopwatch.StartNew();
 
                     // ─── 검색 모드 판단 로직 ───
                     SearchMode mode;
@@ -341,8 +340,6 @@ namespace ezFinder.ViewModels
                     ).ConfigureAwait(false);
 
 
-                    var dbTime = sw.ElapsedMilliseconds;
-
                     // A newer search may have replaced the token while the database query ran; its
                     // results are discarded.
                     if (token.IsCancellationRequested) return;
@@ -352,8 +349,6 @@ namespace ezFinder.ViewModels
                         // Rechecked on the UI thread because the text may have been cleared
                         // between the background check and this callback.
                         if (token.IsCancellationRequested || string.IsNullOrWhiteSpace(_curSearchText)) return;
-
-                        var ms = sw.ElapsedMilliseconds;          // 검색 실행 시간(ms)
 
                         // 1) 기존 결과 비우기
                         SearchResults.Clear();
@@ -432,8 +427,6 @@ namespace ezFinder.ViewModels
                                 ChangeKeywordHint(true);
                             }
                         }), DispatcherPriority.Background);
-
-                        var total = sw.ElapsedMilliseconds;      // UI 갱신까지 걸린 전체 ms
                     }, DispatcherPriority.Send);
                 }
                 catch (Exception ex) when (ex is OperationCanceledException or TaskCanceledException)
@@ -471,8 +464,6 @@ namespace ezFinder.ViewModels
 
             try
             {
-                var sw = Stopwatch.StartNew();
-
                 // ─── 검색 모드 판단 (SearchFilter과 동일) ───
                 SearchMode mode;
                 // Must stay identical to the mode logic in SearchFilter; otherwise page 2 would be
@@ -509,8 +500,6 @@ namespace ezFinder.ViewModels
                 ).ConfigureAwait(false);
 
 
-                var dbTime = sw.ElapsedMilliseconds;
-
                 // Checked again on the UI thread below, so a page fetched just before a new
                 // search is not appended to the new results.
                 if (token.IsCancellationRequested) return;
@@ -519,7 +508,6 @@ namespace ezFinder.ViewModels
                 await Application.Current.Dispatcher.InvokeAsync(() =>
                 {
                     if (token.IsCancellationRequested) return;
-                    var ms = sw.ElapsedMilliseconds;
 
                     // ---- 선택 항목 보존 ----
                     int oldIndex = -1;
@@ -589,9 +577,6 @@ namespace ezFinder.ViewModels
                         SelectedFile = SearchResults
                                         .FirstOrDefault(x => x?.Reference == firstNew.Reference);
                     }
-
-
-                    var total = sw.ElapsedMilliseconds;
                 }, DispatcherPriority.Background);
             }
             catch (Exception ex) when (ex is OperationCanceledException or TaskCanceledException)
