@@ -591,16 +591,16 @@ namespace ezFinder.ViewModels
         private static DispatcherTimer CreateBatchTimer()
         {
             // 100ms 주기로 큐에 쌓인 아이콘 할당
-            var win = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(100) };
+            var timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(100) };
             // Runs on the UI dispatcher and drains everything queued in one tick, so many icons
             // are applied together every 100 ms.
-            win.Tick += (s, e) =>
+            timer.Tick += (s, e) =>
             {
                 while (_iconQueue.TryDequeue(out var item))
                     item.vm.Icon = item.icon;
             };
-            win.Start();
-            return win;
+            timer.Start();
+            return timer;
         }
 
         public enum AlwaysOnTopMode { Off, Always, WhileSearching }
