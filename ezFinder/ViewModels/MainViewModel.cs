@@ -78,9 +78,6 @@ namespace ezFinder.ViewModels
         /// after a page is appended on the UI thread.
         /// </summary>
         int _currentPage = 0;
-        /// <summary>
-        /// Also used by MigrationStatus as the progress value meaning migration is finished.
-        /// </summary>
         const int PageSize = 100;  // 한 번에 불러올 개수
 
         [ObservableProperty]
@@ -617,12 +614,12 @@ namespace ezFinder.ViewModels
         public void MigrationStatus(int phase, int value)
         {
             // Overwritten below when value reaches completion.
-            this.MigrationMessage = CoreLanguageManager.Instance.GetLocalizedString("Migration_Run"); ;
+            this.MigrationMessage = CoreLanguageManager.Instance.GetLocalizedString("Migration_Run");
             this.MigrationProgressValue = value;
             isMigrationing = true;
-            // Completion is detected by value equal to PageSize (100), so progress is reported on
-            // a 0–100 scale; only at exactly 100 does the search database get opened.
-            if (value == PageSize)
+            // Progress is reported on a 0–100 scale, and completion is a value of 100; only at
+            // exactly 100 does the search database get opened.
+            if (value == 100)
             {
                 this.MigrationMessage = "Migration Complete";
                 this.IsMigration = false;
