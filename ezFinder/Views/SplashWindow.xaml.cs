@@ -1,4 +1,6 @@
+using ezFinder.Models;
 using ezFinder.ViewModels;
+using Fenravik.Core.Wpf.Services;
 using System;
 using System.Windows;
 using System.Windows.Threading;
@@ -84,16 +86,16 @@ public partial class SplashWindow : Window
         _vm.DetailMessage = $"{percent}%";
 
         // 라벨 갱신 (원본 phase 기준)
-        _vm.StatusMessage = phase switch
+        _vm.StatusMessage = (MftPhase)phase switch
         {
-            0 => drive + " " + Fenravik.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Indexing_Scan"),
-            1 => Fenravik.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Getting_Path"),
-            2 => Fenravik.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Writing_Path"),
-            3 => Fenravik.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Success_Path"),
-            4 => Fenravik.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Post_Build"),
-            10 => Fenravik.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Indexing_Complte"),
-            100 => Fenravik.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Indexing_Fail"),
-            _ => Fenravik.Core.Wpf.Services.CoreLanguageManager.Instance.GetLocalizedString("Progress_Prepare"),
+            MftPhase.MFT_INDEX => drive + " " + CoreLanguageManager.Instance.GetLocalizedString("Progress_Indexing_Scan"),
+            MftPhase.MFT_PATH_BUILD => CoreLanguageManager.Instance.GetLocalizedString("Progress_Getting_Path"),
+            MftPhase.MFT_PATH_WRITE => CoreLanguageManager.Instance.GetLocalizedString("Progress_Writing_Path"),
+            MftPhase.MFT_PATH_END => CoreLanguageManager.Instance.GetLocalizedString("Progress_Success_Path"),
+            MftPhase.MFT_POST_BUILD => CoreLanguageManager.Instance.GetLocalizedString("Progress_Post_Build"),
+            MftPhase.MFT_END => CoreLanguageManager.Instance.GetLocalizedString("Progress_Indexing_Complte"),
+            MftPhase.MFT_FAIL => CoreLanguageManager.Instance.GetLocalizedString("Progress_Indexing_Fail"),
+            _ => CoreLanguageManager.Instance.GetLocalizedString("Progress_Prepare"),
         };
     }
 
