@@ -30,7 +30,7 @@ namespace Shared.IPC
             {
                 // Opens one connection per request; the pipe is disposed when the method returns,
                 // so each call sends one frame and reads one reply.
-                using var pipe = new NamedPipeClientStream(".", "ezFinder.Admin.Cmd", PipeDirection.InOut);
+                using var pipe = new NamedPipeClientStream(".", AdminLpc.CmdPipe, PipeDirection.InOut);
                 pipe.Connect(timeoutMs);
                 var json = JsonSerializer.Serialize(payload);
                 FrameIO.WriteFrame(pipe, json);
