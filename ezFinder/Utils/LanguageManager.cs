@@ -29,15 +29,15 @@
               "pack://application:,,,/ezFinder;component/Resources/Languages/Localization.ko-KR.xaml", System.UriKind.Absolute) };
           var enUSDic = new ResourceDictionary() { Source = new System.Uri(
               "pack://application:,,,/ezFinder;component/Resources/Languages/Localization.en-US.xaml", System.UriKind.Absolute) };
-          var jpJPDic = new ResourceDictionary() { Source = new System.Uri(
+          var jaJPDic = new ResourceDictionary() { Source = new System.Uri(
               "pack://application:,,,/ezFinder;component/Resources/Languages/Localization.ja-JP.xaml", System.UriKind.Absolute) };
-          var znCNDic = new ResourceDictionary() { Source = new System.Uri(
+          var zhTWDic = new ResourceDictionary() { Source = new System.Uri(
               "pack://application:,,,/ezFinder;component/Resources/Languages/Localization.zh-TW.xaml", System.UriKind.Absolute) };
 
           CoreLanguageManager.Instance.AddLocalizedResource("ko-KR", koKRDic);
           CoreLanguageManager.Instance.AddLocalizedResource("en-US", enUSDic);
-          CoreLanguageManager.Instance.AddLocalizedResource("ja-JP", jpJPDic);
-          CoreLanguageManager.Instance.AddLocalizedResource("zh-TW", znCNDic);
+          CoreLanguageManager.Instance.AddLocalizedResource("ja-JP", jaJPDic);
+          CoreLanguageManager.Instance.AddLocalizedResource("zh-TW", zhTWDic);
       }
 
       /// <summary>
