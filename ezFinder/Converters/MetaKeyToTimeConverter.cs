@@ -38,15 +38,15 @@ namespace ezFinder.Converters
                 // The unit is guessed from the decimal digit count: 17 or more is FILETIME, 13 to
                 // 16 is Unix milliseconds, 10 to 12 is Unix seconds, for example 1695383940 is ten
                 // digits and read as seconds.
-                var ticks = b.ToString(CultureInfo.InvariantCulture).Length;
+                var digits = b.ToString(CultureInfo.InvariantCulture).Length;
 
                 DateTimeOffset dto;
                 // Values under ten digits, which are seconds before late 2001, show as blank.
-                if (ticks >= 17)
+                if (digits >= 17)
                     dto = DateTimeOffset.FromFileTime(b);                 // Windows FILETIME (100ns)
-                else if (ticks >= 13)
+                else if (digits >= 13)
                     dto = DateTimeOffset.FromUnixTimeMilliseconds(b);     // Unix ms
-                else if (ticks >= 10)
+                else if (digits >= 10)
                     dto = DateTimeOffset.FromUnixTimeSeconds(b);          // Unix seconds
                 else
                     return "";
