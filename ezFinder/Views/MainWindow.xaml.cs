@@ -287,27 +287,27 @@ namespace ezFinder.Views
                     break;
 
                 case Key.Down:
-                    if (((ListBox)listView).Items.Count == 0) break;
+                    if (listView.Items.Count == 0) break;
                     var next = listView.SelectedIndex + 1;
                     // At the last item Down is not handled, so it falls through to the text box.
-                    if (next <= ((ListBox)listView).Items.Count - 1)
+                    if (next <= listView.Items.Count - 1)
                     {
                         listView.SelectedIndex = next;
-                        ((ListBox)listView).ScrollIntoView(listView.SelectedItem);
+                        listView.ScrollIntoView(listView.SelectedItem);
                         vm.ChangeKeywordHint(false);
                         e.Handled = true;
                     }
                     break;
 
                 case Key.Up:
-                    if (((ListBox)listView).Items.Count == 0) break;
+                    if (listView.Items.Count == 0) break;
                     var prev = listView.SelectedIndex - 1;
                     // Up may reach -1, which clears the selection, so Enter then runs the text as
                     // a keyword.
                     if (prev >= -1)
                     {
                         listView.SelectedIndex = prev;
-                        ((ListBox)listView).ScrollIntoView(listView.SelectedItem);
+                        listView.ScrollIntoView(listView.SelectedItem);
                         e.Handled = true;
                     }
                     break;
