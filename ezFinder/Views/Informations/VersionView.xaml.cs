@@ -41,20 +41,20 @@ namespace ezFinder.Views.Informations
         }
         private void Update_History_Button_Click(object sender, RoutedEventArgs e)
         {
-            var parentview = new InformationsView(new UpdateHistoryView(), CoreLanguageManager.Instance.GetLocalizedString("Setting_Update_History"));
+            var historyView = new InformationsView(new UpdateHistoryView(), CoreLanguageManager.Instance.GetLocalizedString("Setting_Update_History"));
             // GetWindow returns null when this control is not hosted in a window; the history
             // window then keeps its default startup location.
             var parentWindow = Window.GetWindow(this);
             if (parentWindow != null)
             {
                 // Left and Top only take effect with Manual startup location.
-                parentview.WindowStartupLocation = WindowStartupLocation.Manual;
+                historyView.WindowStartupLocation = WindowStartupLocation.Manual;
                 // Centers over the parent, e.g. parent Left 100 and Width 800 with a 400-wide
                 // child gives 100 + (800 - 400) / 2 = 300.
-                parentview.Left = parentWindow.Left + (parentWindow.Width - parentview.Width) / 2;
-                parentview.Top = parentWindow.Top + (parentWindow.Height - parentview.Height) / 2;
+                historyView.Left = parentWindow.Left + (parentWindow.Width - historyView.Width) / 2;
+                historyView.Top = parentWindow.Top + (parentWindow.Height - historyView.Height) / 2;
             }
-            parentview.Show();
+            historyView.Show();
         }
         private void Service_Button_Click(object sender, RoutedEventArgs e)
         {
