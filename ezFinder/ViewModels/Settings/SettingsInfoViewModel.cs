@@ -1,6 +1,8 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using ezFinder.Models;
 using ezFinder.Services;
+using Fenravik.Core.Enums;
+using Fenravik.Core.Models.Response;
 using Fenravik.Core.Services;
 using Fenravik.Core.Utils;
 
@@ -24,12 +26,12 @@ namespace ezFinder.ViewModels.Settings
             VersionCurrent = metadata.Version;
 
             //最新バージョンだが更新していない時は最新バージョン番号を設定
-            var set = JsonUtil.GetData_Decrypt<Fenravik.Core.Models.Response.ResponseGetUpdatorModel>(LocalPaths.RecentUpdateInfoPath);
+            var updateInfo = JsonUtil.GetData_Decrypt<ResponseGetUpdatorModel>(LocalPaths.RecentUpdateInfoPath);
             // Shows the latest version instead when the saved update info is in update mode and
             // its version is newer than the running one.
-            if (set.Update_mode == Fenravik.Core.Enums.UpdateModeEnum.Update && VersionUtil.IsGreater(set.Latest_version, metadata.Version))
+            if (updateInfo.Update_mode == UpdateModeEnum.Update && VersionUtil.IsGreater(updateInfo.Latest_version, metadata.Version))
             {
-                VersionCurrent = set.Latest_version;
+                VersionCurrent = updateInfo.Latest_version;
             }
         }
 
@@ -42,7 +44,6 @@ namespace ezFinder.ViewModels.Settings
 
         public void Reset()
         {
-            var settingClone = SettingManager.Instance.Setting.SettingClone();
             IsModified = true;
         }
     }
