@@ -3,7 +3,6 @@
   using System.Windows;
   using System.Collections.Concurrent;
   using System.Collections.Generic;
-  using System.Diagnostics;
   using System.IO;
   using System.IO.Compression;
   using System.Linq;
@@ -438,9 +437,7 @@
                   _iconSemaphore.Wait();
                   try
                   {
-                      var sw2 = Stopwatch.StartNew();
                       ImageSource? img = WorkerCmd.RequestFileIcon(fullPath, 32);
-                      sw2.Stop();
 
                       // A null result is not saved to disk, but the Lazy still keeps it, so the
                       // extension stays null for the rest of the process.
