@@ -215,9 +215,8 @@ public partial class SettingsCommandView : UserControl
 
             // 정확한 중앙 계산
             double centerY = topLeft.Y + (bounds.Height / 2);
-            double threshold = centerY;
 
-            if (pos.Y < threshold)
+            if (pos.Y < centerY)
             {
                 _insertionIndex = i;
 
