@@ -80,8 +80,7 @@ namespace ezFinder.Views.Settings
                         Owner = Window.GetWindow(this)
                     };
                     customMessageBox.ShowDialog();
-                    var result = customMessageBox.Result;
-                    if (result == true)
+                    if (customMessageBox.Result == true)
                         vm.DeleteShortcut(item);
                 }
             }
