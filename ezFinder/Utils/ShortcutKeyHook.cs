@@ -183,10 +183,9 @@
               else
               {
                   // When no MainWindow exists, a new instance of the executable is started.
-                  var myAppName = LocalPaths.ExePath;
                   var processInfo = new ProcessStartInfo
                   {
-                      FileName = myAppName,
+                      FileName = LocalPaths.ExePath,
                       UseShellExecute = true
                   };
 
