@@ -86,7 +86,7 @@ namespace ezFinder
             if (isAvailable)
             {
                 //先確保資料夾存在
-                Directory.CreateDirectory(Path.Combine(LocalPaths.AppDataFolderPath));
+                Directory.CreateDirectory(LocalPaths.AppDataFolderPath);
                 WorkerCmd.SetDBPath(Path.Combine(LocalPaths.AppDataFolderPath, $"{EnvConfig.ProgramName}.db"));
                 _workerEvent = new WorkerEvent(this.Dispatcher);
                 _workerEvent.IndexingProgressChanged += (phase, percent, drive) =>
