@@ -38,11 +38,6 @@ namespace ezFinder.Services
             {
                 // Unreadable or broken JSON gives null from LoadSetting, and so the defaults.
                 Setting = LoadSetting() ?? SettingModel.CreateDefault();
-                if (Setting == null)
-                {
-                    Setting = SettingModel.CreateDefault();
-                    SaveSetting();
-                }
             }
 
             // 컬렉션 초기화
